@@ -47,6 +47,11 @@ namespace IMAlertsStudio
 
           // Sync call for now.
           f.Invoke(new frmMain.___vDo(f.vDo), i);
+          // A logon goes on in its own thread and may ask for this line's fields, so the next
+          // line waits for it (and for its retry).
+          System.Threading.Thread tLogon;
+          while ((tLogon = f.tLogon) != null && tLogon.IsAlive)
+            tLogon.Join();
         }
 
         // A failure on any line skips this, so bTesting stays true after an aborted run.

@@ -87,7 +87,7 @@ namespace IMAlertsStudio
         /// tLogon holds the current logon worker. iLogonTry counts failed attempts for the single
         /// retry in vLogonCompleted.
         /// </summary>
-        private System.Threading.Thread tLogon;
+        internal System.Threading.Thread tLogon;
         private int iLogonTry;
         /// <summary>
         /// Static counter that lets vExit's shutdown run once however many paths call it.
@@ -849,7 +849,7 @@ namespace IMAlertsStudio
                 // The whole Action menu stays disabled until vSendCompleted re-enables it, so no
                 // second send or logon can start mid-run.
                 this.actionToolStripMenuItem.Enabled = false;
-                int i = (int)this.wbCommunicator.Document.InvokeScript("GetSender");
+                int i = Convert.ToInt32(this.wbCommunicator.Document.InvokeScript("GetSender"));
                 vLog(CTrace.eType.Exception, "sendMessageToolStripMenuItem_Click", "Sender: " + i);
 
                 // Editor contents and subject line are captured here on the UI thread, which owns
