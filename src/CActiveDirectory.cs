@@ -877,11 +877,9 @@ namespace IMAlertsStudio
                         else
                         {
                             string strSamAccountName = strGetAdProperty(de, "samAccountName");
-                            // The arguments here are ordered DN, display name, account name, while
-                            // the other constructor calls pass account name before display name.
                             CRecipient rPn = new CRecipient(strADDN,
-                                                  strDisplayName,
                                                   strSamAccountName,
+                                                  strDisplayName,
                                                   strSipUri);
                             aMemberList.Add(strKey, rPn);
                             vLog(CTrace.eType.Information, strFunction, "aMembers.Add completed successfully");
