@@ -178,14 +178,19 @@ namespace IMAlertsStudio.Tests
     }
 
     /// <summary>
-    /// A script line "3, DisplayName, Uri, UserName, UserDomain" given at start adds the
-    /// candidate, saves it and leaves a sender selected for a following logon, with no user.
+    /// A script given at start adds a candidate ("3, DisplayName, Uri, UserName, UserDomain"),
+    /// saves it and leaves a sender selected; the logon line ("0, password") answers the
+    /// password dialog, and the logout line waits for that logon: no user at the keyboard.
     /// </summary>
     [Fact]
-    public void ScriptedAddFromAddsACandidate()
+    public void ScriptedAddFromLogonAndLogout()
     {
       string strScript = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-      File.WriteAllText(strScript, "3\tDee Park\tsip:dee@contoso.com\tdee\tCONTOSO\n");
+      File.WriteAllText(strScript, "3\tDee Park\tsip:dee@contoso.com\tdee\tCONTOSO\n0\tsecret\n1\n");
+      Environment.SetEnvironmentVariable("LYNC_STUB_SIGNED_IN_AS", null);
+      typeof(Microsoft.Lync.Model.LyncClient).GetField("_objClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+      CGlobal._objLync = null;
+      int iLogLines = File.Exists(CTrace.strLogFName) ? File.ReadAllLines(CTrace.strLogFName).Length : 0;
       try
       {
         CTesting.strRunFilePath = strScript;
@@ -196,6 +201,9 @@ namespace IMAlertsStudio.Tests
         Assert.Equal(new[] { strAnn, "Dee Park|sip:dee@contoso.com|dee|CONTOSO" }, astrNames(CGlobal.dtSenders));
         Assert.Contains("sip:dee@contoso.com", File.ReadAllText(strXml));
         Assert.Equal("sip:ann@contoso.com", CGlobal.objFrmSelectFrom.txtSender.SelectedValue);
+        string[] astrLog = File.ReadAllLines(CTrace.strLogFName).Skip(iLogLines).ToArray();
+        Assert.Contains(astrLog, str => str.EndsWith("\tvLogon\tLogon completed."));
+        Assert.StartsWith("SignedOut", CGlobal._objLync.strClientState());
       }
       finally
       {
