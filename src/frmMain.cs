@@ -923,7 +923,7 @@ namespace IMAlertsStudio
                     string strRecipient = dr["Uri"].ToString();
                     // The prefix test ignores case, so "SIP:" and "sip:" both count as present.
                     // Only bare addresses get "sip:" added.
-                    if (strRecipient.Substring(0, 4).ToLower() != "sip:")
+                    if (!strRecipient.StartsWith("sip:", StringComparison.OrdinalIgnoreCase))
                     {
                         strRecipient = "sip:" + strRecipient;
                     }

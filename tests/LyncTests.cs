@@ -121,6 +121,7 @@ namespace IMAlertsStudio.Tests
 
       CRecipients r = new CRecipients();
       r.Add(new CRecipient("CN=Dave", "dave", "Dave", "dave"));
+      r.Add(new CRecipient("CN=Dan", "dan", "Dan", ""));
       r.Add(new CRecipient("CN=Bob", "bob", "Bob", "bob@contoso.com"));
       r.Add(new CRecipient("CN=Carol", "carol", "Carol", "sip:carol@contoso.com"));
       TestApp.Field<DataGridView>(f, "dgvRecipients").DataSource = r.GetRecipientsTable();
@@ -134,8 +135,12 @@ namespace IMAlertsStudio.Tests
       DataRow[] aRows = CGlobal.dtOutcome.Select();
       Assert.Equal(new object[] { "dave", 0x80070057u, CLync.strError(0x80070057) }, new[] { aRows[0]["Uri"], aRows[0]["Outcome"], aRows[0]["Outcome Description"] });
       Assert.Contains("sip:user@domain", CLync.strError(0x80070057));
-      Assert.Equal(new object[] { 0u, 0u }, new[] { aRows[1]["Outcome"], aRows[2]["Outcome"] });
-      Assert.Equal("Delivered.", aRows[2]["Outcome Description"]);
+      Assert.Equal(4, aRows.Length);
+      Assert.NotEqual(0u, aRows[1]["Outcome"]);
+      Assert.Equal(CLync.strError((uint)aRows[1]["Outcome"]), aRows[1]["Outcome Description"]);
+      Assert.Equal(new object[] { 0u, 0u }, new[] { aRows[2]["Outcome"], aRows[3]["Outcome"] });
+      Assert.Equal("Delivered.", aRows[3]["Outcome Description"]);
+      Assert.True(bEnabled("actionToolStripMenuItem"));
 
       string strRecord = "From: " + strSender + "\n{0}\nSubject: Fire drill\nImportance: High\nContent-Type: text/html\n" + strHtml + "\n=== End\n";
       string strOut = File.ReadAllText(strOutbox).Replace("\r\n", "\n");
