@@ -1148,8 +1148,8 @@ namespace IMAlertsStudio
             NTAccount account = (NTAccount)sid.Translate(typeof(NTAccount));
             string str = account.ToString();
             string[] sArray = str.Split('\\');
-            strUserName = sArray[0];
-            strUserDomain = sArray[1];
+            strUserName = sArray[1];
+            strUserDomain = sArray[0];
 
             strUri = strGetAdProperty(de, "msRTCSIP-PrimaryUserAddress");
         }
