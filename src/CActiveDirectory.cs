@@ -194,7 +194,7 @@ namespace IMAlertsStudio
                             vLog(CTrace.eType.Information, strFunction,
                                 "IM Configuration is not in AD's Configuration container");
                             _deImRootConfig = new DirectoryEntry(
-                            "CN=RTC Service,CN=Microsoft,CN=System," + strDefaultRootDN,
+                            "LDAP://CN=RTC Service,CN=Microsoft,CN=System," + strDefaultRootDN,
                             networkCredentialIM.UserName, networkCredentialIM.Password);
                             hrExistsDe(_deImRootConfig, out bExists);
                         }
@@ -216,7 +216,7 @@ namespace IMAlertsStudio
                         if (!bExists)
                         {
                             _deImRootConfig = new DirectoryEntry(
-                            "CN=RTC Service,CN=Microsoft,CN=System," + strDefaultRootDN);
+                            "LDAP://CN=RTC Service,CN=Microsoft,CN=System," + strDefaultRootDN);
                             hrExistsDe(_deImRootConfig, out bExists);
                         }
                     }
@@ -532,8 +532,9 @@ namespace IMAlertsStudio
                     searcher.PropertiesToLoad.Add("msRTCSIP-PrimaryUserAddress");
                     searcher.PropertiesToLoad.Add("distinguishedName");
                     searcher.PropertiesToLoad.Add("samAccountName");
+                    searcher.PropertiesToLoad.Add("displayName");
 
-                    SearchResultCollection results = searcher.FindAll();
+                    using (SearchResultCollection results = searcher.FindAll())
                     if (results != null)
                     {
                         foreach (SearchResult result in results)
@@ -567,12 +568,10 @@ namespace IMAlertsStudio
                                 vLog(CTrace.eType.Information, "hrGetMailboxesOnExchangeServer", " SamAccountName: " + strSamAccountName);
                             }
 
-                            // "dispayName" is neither loaded nor a real attribute, so
-                            // strDisplayName stays null here.
-                            int cnDis = result.Properties["dispayName"].Count;
+                            int cnDis = result.Properties["displayName"].Count;
                             if (cnDis > 0)
                             {
-                                strDisplayName = result.Properties["dispayName"][0].ToString();
+                                strDisplayName = result.Properties["displayName"][0].ToString();
                                 vLog(CTrace.eType.Information, "hrGetMailboxesOnExchangeServer", " DispayName: " + strDisplayName);
                             }
 
@@ -622,8 +621,9 @@ namespace IMAlertsStudio
                     searcher.PropertiesToLoad.Add("msRTCSIP-PrimaryUserAddress");
                     searcher.PropertiesToLoad.Add("distinguishedName");
                     searcher.PropertiesToLoad.Add("samAccountName");
+                    searcher.PropertiesToLoad.Add("displayName");
 
-                    SearchResultCollection results = searcher.FindAll();
+                    using (SearchResultCollection results = searcher.FindAll())
                     if (results != null)
                     {
                         foreach (SearchResult result in results)
@@ -653,10 +653,10 @@ namespace IMAlertsStudio
                                 vLog(CTrace.eType.Information, "hrGetMailboxesOnExchangeDB", " SamAccountName: " + strSamAccountName);
                             }
 
-                            int cnDis = result.Properties["dispayName"].Count;
+                            int cnDis = result.Properties["displayName"].Count;
                             if (cnDis > 0)
                             {
-                                strDisplayName = result.Properties["dispayName"][0].ToString();
+                                strDisplayName = result.Properties["displayName"][0].ToString();
                                 vLog(CTrace.eType.Information, "hrGetMailboxesOnExchangeDB", " DispayName: " + strDisplayName);
                             }
 
@@ -738,8 +738,9 @@ namespace IMAlertsStudio
                     searcher.PropertiesToLoad.Add("msRTCSIP-PrimaryUserAddress");
                     searcher.PropertiesToLoad.Add("distinguishedName");
                     searcher.PropertiesToLoad.Add("samAccountName");
+                    searcher.PropertiesToLoad.Add("displayName");
 
-                    SearchResultCollection results = searcher.FindAll();
+                    using (SearchResultCollection results = searcher.FindAll())
                     if (results != null)
                     {
                         foreach (SearchResult result in results)
@@ -769,10 +770,10 @@ namespace IMAlertsStudio
                                 vLog(CTrace.eType.Information, "hrGetMailboxesOnRtcPool", " SamAccountName: " + strSamAccountName);
                             }
 
-                            int cnDis = result.Properties["dispayName"].Count;
+                            int cnDis = result.Properties["displayName"].Count;
                             if (cnDis > 0)
                             {
-                                strDisplayName = result.Properties["dispayName"][0].ToString();
+                                strDisplayName = result.Properties["displayName"][0].ToString();
                                 vLog(CTrace.eType.Information, "hrGetMailboxesOnRtcPool", " DispayName: " + strDisplayName);
                             }
 
@@ -861,9 +862,7 @@ namespace IMAlertsStudio
                 if (userUAT == 0x30000000UL) // SAM_NORMAL_USER_ACCOUNT
                 {
                     vLog(CTrace.eType.Information, strFunction, "User Entry.");
-                    // A user without displayName throws here (null Value), and the user is skipped
-                    // with 501.
-                    string strDisplayName = de.Properties["displayName"].Value.ToString();
+                    string strDisplayName = strGetAdProperty(de, "displayName");
                     if (de.Properties.Contains("msRTCSIP-PrimaryUserAddress"))
                     {
                         string strSipUri = de.Properties["msRTCSIP-PrimaryUserAddress"].Value.ToString();
@@ -989,9 +988,12 @@ namespace IMAlertsStudio
 
                             string strADDN = v.ToString();
                             vLog(CTrace.eType.Information, strFunction, "Member ADDN: " + strADDN);
-                            // Only the last member's result survives in hr, so earlier failures
-                            // are not reported.
-                            hr = hrGetMember(strADDN, ref aGroups);
+                            // A member's failure is kept, so a later success does not hide it.
+                            int hrMember = hrGetMember(strADDN, ref aGroups);
+                            if (hrMember != 0)
+                            {
+                                hr = hrMember;
+                            }
                         }
 
                         // done after parsing last set of members in 
@@ -1124,8 +1126,8 @@ namespace IMAlertsStudio
 
         /// <summary>
         /// Returns the current Windows user's display name and SIP URI from the directory, plus the
-        /// account parts from the Windows identity. Note that the first Split part, the domain,
-        /// goes to strUserName, and the second part to strUserDomain.
+        /// account parts from the Windows identity. The first Split part, the domain, goes to
+        /// strUserDomain, and the second part to strUserName.
         /// </summary>
         public static void GetSelf(out string strDisplayName,   
                                   out string strUri,
@@ -1140,7 +1142,7 @@ namespace IMAlertsStudio
             DirectoryEntry de = new DirectoryEntry(sidOctString);
 
             // Tell the directory entry, we only need these two properties
-            de.RefreshCache(new string[] { "displayName,msRTCSIP-PrimaryUserAddress" });
+            de.RefreshCache(new string[] { "displayName", "msRTCSIP-PrimaryUserAddress" });
 
             strDisplayName = strGetAdProperty(de, "displayName");
 
