@@ -82,8 +82,8 @@ namespace IMAlertsStudio
                     // released by the finalizer.
                     SearchResultCollection results = dirSearcher.FindAll( );
 
-                    // -2 means the searcher returned no collection at all, and -1 means it
-                    // returned an empty one.
+                    // -2 means the searcher returned no collection at all, -1 means it returned
+                    // an empty one, and -3 means more than one object matched.
                     if ( results == null )
                         {
                         vLog( CTrace.eType.Information, strFunc, " No account found. (null)" );
@@ -96,11 +96,10 @@ namespace IMAlertsStudio
                         err = -1;
                         goto hell;
                         }
-                    // When more than one object matches, err is still 0 and aRecipients is still
-                    // null. Callers must check the list as well as the code.
                     if ( results.Count > 1 )
                         {
                         vLog( CTrace.eType.Information, strFunc, " More than 1 account found. (" + results.Count + ")" );
+                        err = -3;
                         goto hell;
                         }
 
@@ -169,8 +168,7 @@ namespace IMAlertsStudio
                 // the prefix tests and for the directory path.
                 string strEscaped = strEscapeLdapFilter( strTarget );
 
-                // A null target throws here. The catch below swallows it, so the method returns 0
-                // with a null list.
+                // A null target throws here, and the catch below returns 500 with a null list.
                 if ( strTarget.Contains( '@' ) )
                     {
                     err = hrGetSingleRecipientWithFilter( strTarget, "(|(mail=" + strEscaped + ")(msRTCSIP-PrimaryUserAddress=" + strEscaped + "))", out aRecipients );
@@ -191,9 +189,10 @@ namespace IMAlertsStudio
                     vLog( CTrace.eType.Information, null, "AdPath: " + strAdPath );
                     // The DN is bound directly with no searcher, so samAccountType is never
                     // checked. A group given by DN is returned as a single recipient and is not
-                    // expanded. The DirectoryEntry is never disposed.
+                    // expanded.
                     DirectoryEntry result = new DirectoryEntry( strAdPath );
                     CRecipient r = new CRecipient( CActiveDirectory.strGetAdProperty( result, "distinguishedName" ), CActiveDirectory.strGetAdProperty( result, "samAccountName" ), CActiveDirectory.strGetAdProperty( result, "displayName" ), CActiveDirectory.strGetAdProperty( result, "msRTCSIP-PrimaryUserAddress" ) );
+                    result.Dispose( );
                     aRecipients = new List<CRecipient>( 1 );
                     aRecipients.Add( r );
                     }
@@ -205,7 +204,8 @@ namespace IMAlertsStudio
                 }
             catch ( Exception ex )
                 {
-                // Exceptions are only logged, so err keeps its last value, which is usually 0.
+                // 500 is the code for any exception, as in hrGetSingleRecipientWithFilter.
+                err = 500;
                 vLog( CTrace.eType.Exception, null, "Exception " + ex );
                 }
             return err;

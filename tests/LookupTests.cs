@@ -147,13 +147,19 @@ namespace IMAlertsStudio.Tests
 
     /// <summary>
     /// A name shared by two users and a name nobody has give no row, and the targets after them
-    /// are still looked up.
+    /// are still looked up. The shared name, like a missing target, fails with no list.
     /// </summary>
     [Fact]
     public void AmbiguousAndUnknownNamesGiveNothing()
     {
       Assert.Equal(new[] { strRow("Sam Taylor", "sip:sam.taylor@contoso.com", "staylor") },
         aLookup("Sam Taylor", "Nobody Here", "staylor"));
+      foreach (string strTarget in new[] { "Sam Taylor", null })
+      {
+        List<CRecipient> aRecipients;
+        Assert.NotEqual(0, CSingleTarget.hrGetSingleTarget(strTarget, out aRecipients));
+        Assert.Null(aRecipients);
+      }
     }
 
     /// <summary>
