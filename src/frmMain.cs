@@ -665,7 +665,8 @@ namespace IMAlertsStudio
                 // DataTable.Select filter; o'neil becomes o''neil.
                 string xx = (CGlobal._strSenderUri ?? "").Replace("'", "''");
                 // Select returns an empty array when no sender row has this URI. Then [0] throws,
-                // the catch logs it, and the logon thread is never started.
+                // the catch logs it and gives back what was disabled, and the logon thread is
+                // never started.
                 DataRow dr = CGlobal.dtSenders.Select("Uri='" + xx + "'")[0];
 
                 CGlobal._strUserName = dr["UserName"].ToString();
@@ -678,6 +679,10 @@ namespace IMAlertsStudio
             catch( Exception ex )
             {
                 vLog(CTrace.eType.Exception, "logonToolStripMenuItem_Click", "Exception. " + ex);
+                this.recipientToolStripMenuItem.Enabled = true;
+                this.logonToolStripMenuItem.Enabled = true;
+                this.tcMain.Enabled = true;
+                this.spbMain.Visible = false;
             }
         }
         /// <summary>
@@ -703,7 +708,7 @@ namespace IMAlertsStudio
             {
                 if (bSuccess)
                 {
-                    // tcMain, disabled when logon starts, is re-enabled only here on success.
+                    // tcMain, disabled when logon starts, is re-enabled here only on success.
                     this.tcMain.Enabled = true;
                     this.logonToolStripMenuItem.Enabled = false;
                     this.logoutToolStripMenuItem.Enabled = true;
@@ -900,6 +905,7 @@ namespace IMAlertsStudio
             catch ( Exception ex )
             {
                 vLog(CTrace.eType.Exception, "sendMessageToolStripMenuItem_Click", "Exception. " + ex);
+                this.actionToolStripMenuItem.Enabled = true;
 
             }
         }
@@ -910,7 +916,10 @@ namespace IMAlertsStudio
             {
                 if (this.dgvRecipients.Rows.Count == 0)
                 {
-                    MessageBox.Show(this, "Select Action then Add Recipients", this.Text + " - Recipients Missing.", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    this.Invoke((MethodInvoker)delegate
+                    {
+                        MessageBox.Show(this, "Select Action then Add Recipients", this.Text + " - Recipients Missing.", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    });
                     return;
                 }
                 int iMax = CGlobal.dtRecipients.Rows.Count;
@@ -945,22 +954,31 @@ namespace IMAlertsStudio
 
                     // Values must follow the column order built in
                     // sendMessageToolStripMenuItem_Click. The description comes from
-                    // CLync.strError for the same hr.
-                    CGlobal.dtOutcome.Rows.Add(
-                        dr["DN"].ToString(),
-                        dr["Uri"].ToString(),
-                        dr["SamAccountName"].ToString(),
-                        dr["DisplayName"].ToString(),
-                        hr,
-                        CLync.strError(hr));
+                    // CLync.strError for the same hr. The table is bound to the results grid, so
+                    // the row is added on the form's thread.
+                    this.Invoke((MethodInvoker)delegate
+                    {
+                        CGlobal.dtOutcome.Rows.Add(
+                            dr["DN"].ToString(),
+                            dr["Uri"].ToString(),
+                            dr["SamAccountName"].ToString(),
+                            dr["DisplayName"].ToString(),
+                            hr,
+                            CLync.strError(hr));
+                    });
                 }
-                this.Invoke( new ___SendMessageCompleted( vSendCompleted ) );
 
             } catch ( Exception ex )
             {
                 hr = 500;
                 vLog(CTrace.eType.Exception, "vSendMessage", "Exception. " + ex);
 
+            }
+            finally
+            {
+                // Every way out, a missing recipient list or an exception too, gives the Action
+                // menu back.
+                this.Invoke( new ___SendMessageCompleted( vSendCompleted ) );
             }
 
         }
@@ -1340,6 +1358,7 @@ namespace IMAlertsStudio
             try
             {
                 this.logoutToolStripMenuItem.Enabled = false;
+                this.sendMessageToolStripMenuItem.Enabled = false;
                 int hr = CGlobal._objLync.hrSignOut(false, false);
                 // Logon is re-enabled whatever hrSignOut returns.
                 this.logonToolStripMenuItem.Enabled = true;
@@ -1503,6 +1522,7 @@ namespace IMAlertsStudio
                 {
                     int hr = CGlobal._objLync.hrSignOut(false, false);
                     this.logoutToolStripMenuItem.Enabled = false;
+                    this.sendMessageToolStripMenuItem.Enabled = false;
                 }
 
             } // try.
@@ -1529,7 +1549,7 @@ namespace IMAlertsStudio
                     System.Diagnostics.Process _process = new System.Diagnostics.Process();
                     _processStartInfo.Arguments = _args;
                     _processStartInfo.FileName = _filePath;
-                    _processStartInfo.WorkingDirectory = @"c:\temp";
+                    _processStartInfo.WorkingDirectory = Path.GetDirectoryName(CTrace.strLogFName);
                     _process.EnableRaisingEvents = true;
                     _process.StartInfo = _processStartInfo;
                     _process.StartInfo.UseShellExecute = false;

@@ -66,6 +66,11 @@ namespace IMAlertsStudio.Tests
             lDialogs.Add("confirm");
             frm.DialogResult = drConfirm;
           }
+          else if (frm.Visible && frm.Text.EndsWith(" - Recipients Missing."))
+          {
+            lDialogs.Add("missing");
+            frm.DialogResult = DialogResult.OK;
+          }
         }
       };
       t.Start();
@@ -106,7 +111,8 @@ namespace IMAlertsStudio.Tests
     /// Logon asks for the sender's password and signs in; Send alert gives each recipient its
     /// own conversation: a recipient without a sip:user@domain address fails with the client's
     /// error and its description, the ones after it are still delivered, with subject,
-    /// priority and the page's message. Logout signs out.
+    /// priority and the page's message; the results grid gets its rows on the window's thread.
+    /// Send alert with no recipients says so and gives the Action menu back. Logout signs out.
     /// </summary>
     [Fact]
     public void LogonThenSendAlertThroughTheMenus()
@@ -119,6 +125,16 @@ namespace IMAlertsStudio.Tests
       Assert.True(bEnabled("sendMessageToolStripMenuItem"));
       Assert.StartsWith("SignedIn, account: " + strSender + ", UI suppression: on", CGlobal._objLync.strClientState());
 
+      TestApp.vClick(f, "sendMessageToolStripMenuItem");
+      Assert.True(TestApp.bPump(() => bEnabled("actionToolStripMenuItem")));
+      Assert.Equal(new[] { "logon " + strSender, "missing" }, lDialogs);
+
+      List<int> lThreads = new List<int>();
+      DataGridView dgvResults = TestApp.Field<DataGridView>(f, "dgvResults");
+      dgvResults.DataSourceChanged += delegate
+      {
+        ((DataTable)dgvResults.DataSource).RowChanged += delegate { lThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId); };
+      };
       CRecipients r = new CRecipients();
       r.Add(new CRecipient("CN=Dave", "dave", "Dave", "dave"));
       r.Add(new CRecipient("CN=Dan", "dan", "Dan", ""));
@@ -130,17 +146,17 @@ namespace IMAlertsStudio.Tests
       string strHtml = TestApp.Field<WebBrowser>(f, "wbCommunicator").Document.InvokeScript("GetEditorContents").ToString();
 
       TestApp.vClick(f, "sendMessageToolStripMenuItem");
-      Assert.True(TestApp.bPump(() => TestApp.Field<ToolStripStatusLabel>(f, "sslMain").Text == "Send alert completed"));
+      Assert.True(TestApp.bPump(() => bEnabled("actionToolStripMenuItem")));
 
       DataRow[] aRows = CGlobal.dtOutcome.Select();
       Assert.Equal(new object[] { "dave", 0x80070057u, CLync.strError(0x80070057) }, new[] { aRows[0]["Uri"], aRows[0]["Outcome"], aRows[0]["Outcome Description"] });
       Assert.Contains("sip:user@domain", CLync.strError(0x80070057));
       Assert.Equal(4, aRows.Length);
+      Assert.Equal(Enumerable.Repeat(System.Threading.Thread.CurrentThread.ManagedThreadId, 4), lThreads);
       Assert.NotEqual(0u, aRows[1]["Outcome"]);
       Assert.Equal(CLync.strError((uint)aRows[1]["Outcome"]), aRows[1]["Outcome Description"]);
       Assert.Equal(new object[] { 0u, 0u }, new[] { aRows[2]["Outcome"], aRows[3]["Outcome"] });
       Assert.Equal("Delivered.", aRows[3]["Outcome Description"]);
-      Assert.True(bEnabled("actionToolStripMenuItem"));
 
       string strRecord = "From: " + strSender + "\n{0}\nSubject: Fire drill\nImportance: High\nContent-Type: text/html\n" + strHtml + "\n=== End\n";
       string strOut = File.ReadAllText(strOutbox).Replace("\r\n", "\n");
@@ -154,12 +170,21 @@ namespace IMAlertsStudio.Tests
     }
 
     /// <summary>
-    /// An empty password fails the sign-in; the one retry asks again and signs in.
+    /// Logon with no sender chosen gives the window back; an empty password fails the sign-in,
+    /// and the one retry asks again and signs in.
     /// </summary>
     [Fact]
     public void EmptyPasswordIsRefusedAndTheRetryAsksAgain()
     {
       vStartClient(null);
+      CGlobal.objFrmSelectFrom.txtSender.SelectedValue = null;
+      TestApp.vClick(f, "logonToolStripMenuItem");
+      Assert.True(bEnabled("logonToolStripMenuItem") && bEnabled("recipientToolStripMenuItem"));
+      Assert.True(TestApp.Field<TabControl>(f, "tcMain").Enabled);
+      Assert.False(TestApp.Field<ToolStripProgressBar>(f, "spbMain").Visible);
+      Assert.Null(f.tLogon);
+
+      CGlobal.objFrmSelectFrom.txtSender.SelectedValue = strSender;
       qPasswords.Enqueue("");
       qPasswords.Enqueue("secret");
       vLogon();
