@@ -99,7 +99,6 @@ namespace IMAlertsStudio
                     return aDomains[strLookup];
                 else
                 {
-                    strDnLower = strDn.ToLower();
                     if (!strDnLower.StartsWith("ldap://"))
                     {
                         strDnLower = "LDAP://" + strDn;
@@ -551,8 +550,8 @@ namespace IMAlertsStudio
                                 vLog(CTrace.eType.Information, "hrGetMailboxesOnExchangeServer", " MailboxDN: " + strMailboxDN);
                             }
 
-                            int cnDN = result.Properties["msRTCSIP-PrimaryUserAddress"].Count;
-                            if (cnDN > 0)
+                            int cnSip = result.Properties["msRTCSIP-PrimaryUserAddress"].Count;
+                            if (cnSip > 0)
                             {
                                 strSipAddress = result.Properties["msRTCSIP-PrimaryUserAddress"][0].ToString();
                                 vLog(CTrace.eType.Information, "hrGetMailboxesOnExchangeServer", " SIPAddress: " + strSipAddress);
@@ -639,8 +638,8 @@ namespace IMAlertsStudio
                                 vLog(CTrace.eType.Information, "hrGetMailboxesOnExchangeDB", " MailboxDN: " + strMailboxDN);
                             }
 
-                            int cnDN = result.Properties["msRTCSIP-PrimaryUserAddress"].Count;
-                            if (cnDN > 0)
+                            int cnSip = result.Properties["msRTCSIP-PrimaryUserAddress"].Count;
+                            if (cnSip > 0)
                             {
                                 strSipAddress = result.Properties["msRTCSIP-PrimaryUserAddress"][0].ToString();
                                  vLog(CTrace.eType.Information, "hrGetMailboxesOnExchangeDB", " SIPAddress: " + strSipAddress);
@@ -691,9 +690,6 @@ namespace IMAlertsStudio
         {
             int hr = 0;
 
-            strPoolDn = null;
-
-
             strPoolDn = string.Format("CN=Lc Services,CN=Microsoft,CN={0},CN=Pools,CN=RTC Service,CN=Services,{1}",
                                strPoolName,
                                _deImRootConfig.Path.Substring(7));
@@ -705,7 +701,7 @@ namespace IMAlertsStudio
                 }
                 catch (System.Exception e)
                 {
-                    vLog(CTrace.eType.Information, "hrGetMailboxesOnRtcPool", " Failed to lookup pool. Exception. More information: " + e);
+                    vLog(CTrace.eType.Information, "hrGetValidatedRtcPoolDn", " Failed to lookup pool. Exception. More information: " + e);
                     hr = 522;
                 }
             }
@@ -753,36 +749,36 @@ namespace IMAlertsStudio
                             if (cnAccount > 0)
                             {
                                 strMailboxDN = result.Properties["distinguishedName"][0].ToString();
-                                vLog(CTrace.eType.Information, "hrGetMailboxesOnRtcPool", " MailboxDN: " + strMailboxDN);
+                                vLog(CTrace.eType.Information, "hrGetRecipientsOnRtcPool", " MailboxDN: " + strMailboxDN);
                             }
 
-                            int cnDN = result.Properties["msRTCSIP-PrimaryUserAddress"].Count;
-                            if (cnDN > 0)
+                            int cnSip = result.Properties["msRTCSIP-PrimaryUserAddress"].Count;
+                            if (cnSip > 0)
                             {
                                 strSipAddress = result.Properties["msRTCSIP-PrimaryUserAddress"][0].ToString();
-                                vLog(CTrace.eType.Information, "hrGetMailboxesOnRtcPool", " SIPAddress: " + strSipAddress);
+                                vLog(CTrace.eType.Information, "hrGetRecipientsOnRtcPool", " SIPAddress: " + strSipAddress);
                             }
 
                             int cnSam = result.Properties["samAccountName"].Count;
                             if (cnSam > 0)
                             {
                                 strSamAccountName = result.Properties["sAMAccountName"][0].ToString();
-                                vLog(CTrace.eType.Information, "hrGetMailboxesOnRtcPool", " SamAccountName: " + strSamAccountName);
+                                vLog(CTrace.eType.Information, "hrGetRecipientsOnRtcPool", " SamAccountName: " + strSamAccountName);
                             }
 
                             int cnDis = result.Properties["displayName"].Count;
                             if (cnDis > 0)
                             {
                                 strDisplayName = result.Properties["displayName"][0].ToString();
-                                vLog(CTrace.eType.Information, "hrGetMailboxesOnRtcPool", " DispayName: " + strDisplayName);
+                                vLog(CTrace.eType.Information, "hrGetRecipientsOnRtcPool", " DispayName: " + strDisplayName);
                             }
 
                             if (strMailboxDN != null && !(strMailboxDN == "") &&
                                 strSipAddress != null && !(strSipAddress == "") &&
                                 strSamAccountName != null && !(strSamAccountName == ""))
                             {
-                                CRecipient userPN = new CRecipient(strMailboxDN, strSamAccountName, strDisplayName, strSipAddress);
-                                aRecipients.Add(userPN);
+                                CRecipient recipient = new CRecipient(strMailboxDN, strSamAccountName, strDisplayName, strSipAddress);
+                                aRecipients.Add(recipient);
                             }
                         }
                     }
@@ -790,7 +786,7 @@ namespace IMAlertsStudio
             }
             catch (System.Exception e)
             {
-                vLog(CTrace.eType.Information, "hrGetMailboxesOnRtcPool", " Failed to lookup mailboxes. Exception. More information: " + e.Message);
+                vLog(CTrace.eType.Information, "hrGetRecipientsOnRtcPool", " Failed to lookup mailboxes. Exception. More information: " + e.Message);
             }
 
             return hr;
@@ -858,8 +854,8 @@ namespace IMAlertsStudio
                 DirectoryEntry de = new DirectoryEntry("LDAP://" + strADDN);
                 // samAccountType 0x30000000 marks a normal user. Any other value, such as groups
                 // or computers, is treated as a group to expand.
-                UInt64 userUAT = UInt64.Parse(de.Properties["samAccountType"].Value.ToString());
-                if (userUAT == 0x30000000UL) // SAM_NORMAL_USER_ACCOUNT
+                UInt64 iSamAccountType = UInt64.Parse(de.Properties["samAccountType"].Value.ToString());
+                if (iSamAccountType == 0x30000000UL) // SAM_NORMAL_USER_ACCOUNT
                 {
                     vLog(CTrace.eType.Information, strFunction, "User Entry.");
                     string strDisplayName = strGetAdProperty(de, "displayName");
@@ -876,11 +872,11 @@ namespace IMAlertsStudio
                         else
                         {
                             string strSamAccountName = strGetAdProperty(de, "samAccountName");
-                            CRecipient rPn = new CRecipient(strADDN,
+                            CRecipient recipient = new CRecipient(strADDN,
                                                   strSamAccountName,
                                                   strDisplayName,
                                                   strSipUri);
-                            aMemberList.Add(strKey, rPn);
+                            aMemberList.Add(strKey, recipient);
                             vLog(CTrace.eType.Information, strFunction, "aMembers.Add completed successfully");
                         }
                     }
@@ -970,7 +966,7 @@ namespace IMAlertsStudio
                     // parse the properties from the SearchResult object
                     foreach (string ss in sr.Properties.PropertyNames)
                     {
-                        vLog(CTrace.eType.Information, strFunction, "Atribute: " + ss.ToString());
+                        vLog(CTrace.eType.Information, strFunction, "Atribute: " + ss);
                     }
 
                     if (sr.Properties.Contains(strRangeProp))
@@ -1138,8 +1134,8 @@ namespace IMAlertsStudio
 
             SecurityIdentifier sid = wi.User;
             // The SID binding form takes the binary SID as uninterrupted hex pairs.
-            string sidOctString = string.Format("LDAP://<SID={0}>", strSidOctetString(sid));
-            DirectoryEntry de = new DirectoryEntry(sidOctString);
+            string strSidPath = string.Format("LDAP://<SID={0}>", strSidOctetString(sid));
+            DirectoryEntry de = new DirectoryEntry(strSidPath);
 
             // Tell the directory entry, we only need these two properties
             de.RefreshCache(new string[] { "displayName", "msRTCSIP-PrimaryUserAddress" });
