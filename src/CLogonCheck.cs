@@ -15,8 +15,6 @@ namespace IMAlertsStudio
     private const uint FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
     private const uint FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
 
-    static bool bFirstTime = true;
-
     [DllImport("kernel32.dll", SetLastError = true, ExactSpelling = false)]
     static extern IntPtr LocalFree(IntPtr hMem);
 
@@ -58,11 +56,7 @@ namespace IMAlertsStudio
     {
       string strFunction = "AreCredentialsValid";
       int returnValue;
-      IntPtr userHandle = new IntPtr(0);
-      IntPtr userHandleDuplicated = new IntPtr(0);
-
-      userHandle = IntPtr.Zero;
-      userHandleDuplicated = IntPtr.Zero;
+      IntPtr userHandle = IntPtr.Zero;
 
       // An empty domain becomes the local machine name, so the account is checked against the
       // local account database. A null domain is passed through unchanged.
@@ -115,7 +109,6 @@ namespace IMAlertsStudio
         IntPtr.Zero, (uint)hr, 0, out lpMsgBuf, 0, IntPtr.Zero);
       if (dwChars == 0)
       {
-        int e=Marshal.GetLastWin32Error();
         return null;
       }
 

@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace IMAlertsStudio
     {
     /// <summary>
@@ -47,7 +45,7 @@ namespace IMAlertsStudio
             }
 
         /// <summary>
-        /// Constructior. The domain is provided.
+        /// Constructor. The domain is provided.
         /// </summary>
         /// <param name="strDn">Distinguished name</param>
         /// <param name="strDomain">Its domain.</param>
