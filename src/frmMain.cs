@@ -588,7 +588,7 @@ namespace IMAlertsStudio
 
         }
         #endregion
-        #region ctor, thins, logging
+        #region ctor, things, logging
         /// <summary>
         /// Logging failures are swallowed, so a trace error never propagates into the calling
         /// handler or worker thread.
@@ -663,11 +663,11 @@ namespace IMAlertsStudio
                 vLog(CTrace.eType.Information, "logonToolStripMenuItem_Click", "Sender Uri: " + CGlobal._strSenderUri);
                 // Single quotes are doubled so the URI stays one string literal inside the
                 // DataTable.Select filter; o'neil becomes o''neil.
-                string xx = (CGlobal._strSenderUri ?? "").Replace("'", "''");
+                string strUriLiteral = (CGlobal._strSenderUri ?? "").Replace("'", "''");
                 // Select returns an empty array when no sender row has this URI. Then [0] throws,
                 // the catch logs it and gives back what was disabled, and the logon thread is
                 // never started.
-                DataRow dr = CGlobal.dtSenders.Select("Uri='" + xx + "'")[0];
+                DataRow dr = CGlobal.dtSenders.Select("Uri='" + strUriLiteral + "'")[0];
 
                 CGlobal._strUserName = dr["UserName"].ToString();
                 CGlobal._strUserDomain = dr["UserDomain"].ToString();
@@ -895,11 +895,9 @@ namespace IMAlertsStudio
                 this.spbMain.Maximum = 100;
                 this.spbMain.Visible = true;
 
-                // The loop runs off the UI thread. Dropping the local reference does not stop the
-                // running thread.
+                // The loop runs off the UI thread.
                 System.Threading.Thread t = new System.Threading.Thread( this.vSendMessage );
                 t.Start();
-                t = null;
 
             }
             catch ( Exception ex )
@@ -1050,7 +1048,6 @@ namespace IMAlertsStudio
                     // thread runs.
                     t.SetApartmentState(System.Threading.ApartmentState.STA);
                     t.Start();
-                    t = null;
                 }
 
                 double d = (new DateTime(2011, 12, 1) - DateTime.Now).TotalDays;
@@ -1250,7 +1247,7 @@ namespace IMAlertsStudio
             {
                 OpenFileDialog fd = new OpenFileDialog();
                 fd.Filter = "Text Files |*.txt";
-                fd.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal); ;
+                fd.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 fd.Multiselect = false;
                 fd.Title = this.Text + " - Open File";
                 DialogResult dr = fd.ShowDialog(this);
@@ -1334,7 +1331,6 @@ namespace IMAlertsStudio
             try
             {
                 CGlobal.objFrmSenders.ShowDialog(this);
-                string strSenders = null;
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
                 foreach (DataRow dr in CGlobal.dtSenders.Rows)
@@ -1342,8 +1338,7 @@ namespace IMAlertsStudio
                     sb.Append("\t" + dr["DisplayName"].ToString());
                 }
 
-                strSenders = sb.ToString().Substring(1);
-                sb = null;
+                string strSenders = sb.ToString().Substring(1);
                 this.wbCommunicator.Document.InvokeScript("SetSenderCandidateList", new object[] { strSenders });
 
             } catch (Exception ex)
@@ -1482,8 +1477,8 @@ namespace IMAlertsStudio
                     {
                         CGlobal._strSenderUri = (string)CGlobal.objFrmSelectFrom.txtSender.SelectedValue;
                         vLog(CTrace.eType.Information, "selectSenderToolStripMenuItem_Click", "Sender Uri: " + CGlobal._strSenderUri);
-                        string xx = (CGlobal._strSenderUri ?? "").Replace("'", "''");
-                        DataRow drSender = CGlobal.dtSenders.Select("Uri='" + xx + "'")[0];
+                        string strUriLiteral = (CGlobal._strSenderUri ?? "").Replace("'", "''");
+                        DataRow drSender = CGlobal.dtSenders.Select("Uri='" + strUriLiteral + "'")[0];
                         CGlobal._strUserName = drSender["UserName"].ToString();
                         CGlobal._strUserDomain = drSender["UserDomain"].ToString();
                         vLog(CTrace.eType.Information, "selectSenderToolStripMenuItem_Click", "     Sender Uri: " + CGlobal._strSenderUri);
@@ -1543,12 +1538,10 @@ namespace IMAlertsStudio
                 DialogResult dr = MessageBox.Show(this, "Log file contains details of the status of the system. Open Log file?", "Logging Completed.", MessageBoxButtons.YesNo, MessageBoxIcon.Information);
                 if (dr == DialogResult.Yes)
                 {
-                    string _filePath = @"notepad.exe";
-                    string _args = CTrace.strLogFName;
                     System.Diagnostics.ProcessStartInfo _processStartInfo = new System.Diagnostics.ProcessStartInfo();
                     System.Diagnostics.Process _process = new System.Diagnostics.Process();
-                    _processStartInfo.Arguments = _args;
-                    _processStartInfo.FileName = _filePath;
+                    _processStartInfo.Arguments = CTrace.strLogFName;
+                    _processStartInfo.FileName = @"notepad.exe";
                     _processStartInfo.WorkingDirectory = Path.GetDirectoryName(CTrace.strLogFName);
                     _process.EnableRaisingEvents = true;
                     _process.StartInfo = _processStartInfo;
