@@ -271,7 +271,7 @@ namespace IMAlertsStudio
       }
     }
 
-    public static void vDisableUISuppresionMode()
+    public static void vDisableUISuppressionMode()
     {
       vSetUISuppressionMode(0);
     }

@@ -1216,7 +1216,7 @@ namespace IMAlertsStudio
             int iCount = System.Threading.Interlocked.Increment( ref iExit );
             if (iCount == 1 )
             {
-                CLync.vDisableUISuppresionMode();
+                CLync.vDisableUISuppressionMode();
                 if (CGlobal.bLyncWasShutdown)
                 {
                     DialogResult dr = MessageBox.Show(this, "Restart the Lync client as " + Environment.NewLine + CGlobal._strInitLyncClientAccountUri, this.Text + " - Restart Client", MessageBoxButtons.YesNo, MessageBoxIcon.Question);

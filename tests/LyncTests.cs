@@ -219,7 +219,7 @@ namespace IMAlertsStudio.Tests
       Assert.True(CGlobal.bLyncWasShutdown);
       Assert.Equal(strOther, CGlobal._strInitLyncClientAccountUri);
 
-      CLync.vDisableUISuppresionMode();
+      CLync.vDisableUISuppressionMode();
       CLync.RestartLyncClient();
       Assert.StartsWith("SignedIn, account: " + strOther + ", UI suppression: off", CGlobal._objLync.strClientState());
     }
