@@ -47,11 +47,11 @@ namespace IMAlertsStudio
         /// strFunction is taken but not passed on, so every entry is logged under the "AD" tag with
         /// no function name.
         /// </summary>
-        private static void vLog(CTrace.eType iType, string strFunction, string s1)
+        private static void vLog(CTrace.eType iType, string strFunction, string strDescription)
         {
             CTrace.vLogMaster(iType, "AD",
                 null,
-                s1);
+                strDescription);
         }
 
         /// <summary>

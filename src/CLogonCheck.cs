@@ -42,9 +42,9 @@ namespace IMAlertsStudio
     [DllImport("kernel32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
     public static extern bool CloseHandle(IntPtr handle);
 
-    static void vLog(CTrace.eType iType, string strFunction, string s1)
+    static void vLog(CTrace.eType iType, string strFunction, string strDescription)
     {
-      CTrace.vLogMaster(iType, "LogonCheck", strFunction, s1);
+      CTrace.vLogMaster(iType, "LogonCheck", strFunction, strDescription);
     }
 
     /// <summary>

@@ -18,9 +18,9 @@ namespace IMAlertsStudio
     readonly CRecipients _objRecipients = new CRecipients();
     Thread _thWorker;
 
-    static void vLog(CTrace.eType iType, string strFunction, string s)
+    static void vLog(CTrace.eType iType, string strFunction, string strDescription)
     {
-      CTrace.vLogMaster(iType, "Lookup", strFunction, s);
+      CTrace.vLogMaster(iType, "Lookup", strFunction, strDescription);
     }
 
     /// <summary>

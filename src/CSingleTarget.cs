@@ -17,9 +17,9 @@ namespace IMAlertsStudio
         /// The function name is accepted but never passed on, so every entry is logged under
         /// "SingleTarget" alone.
         /// </summary>
-        static void vLog( CTrace.eType iType, string strFunction, string s1 )
+        static void vLog( CTrace.eType iType, string strFunction, string strDescription )
             {
-            CTrace.vLogMaster( iType, "SingleTarget", null, s1 );
+            CTrace.vLogMaster( iType, "SingleTarget", null, strDescription );
             }
         #endregion logging
 
